@@ -18,7 +18,7 @@ namespace VelviVex
 		/// </summary>
 		static RegistryKey[] licenceRegistrySearchSequence = new RegistryKey[] {
 			Registry.CurrentUser,
-			Registry.CurrentUser.OpenSubKey("\\Software\\Classes\\VirtualStore\\Machine"),
+			Registry.CurrentUser.OpenSubKey("Software\\Classes\\VirtualStore\\Machine"),
 			// drop back to local machine
             Registry.LocalMachine,
 		};
@@ -437,7 +437,7 @@ namespace VelviVex
 				// The fractional part is parsed with the invariant culture so the separator does
 				// not depend on the user's locale. For example, ".007" parses to 0.007 and becomes
 				// 7 milliseconds.
-				int millisecond = (int)(float.Parse(dateTime.Groups[index++].Value, CultureInfo.InvariantCulture) * 1000);
+				int millisecond = (int)(double.Parse(dateTime.Groups[index++].Value, CultureInfo.InvariantCulture) * 1000);
 
 				return new DateTime(year, month, day, hour, minute, second, millisecond);
 			}
