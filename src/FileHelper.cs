@@ -107,6 +107,11 @@ namespace VelviVex
             // Folder and file name are split and trimmed here, so spaces around a separator do not
             // end up in the new path.
             string folderPath = Path.GetDirectoryName(preferredPath).Trim();
+            // A plain file name has no folder part, so the file goes in the current folder.
+            if (folderPath.Length == 0)
+            {
+                folderPath = ".";
+            }
             string fileName = Path.GetFileName(preferredPath).Trim();
             return (CreateUniqueFilePath(folderPath, fileName, libCallDepth));
         }
@@ -174,13 +179,16 @@ namespace VelviVex
         public static string GetValidPath(string candidatePath)
         {
             StringBuilder pathBuilder = new StringBuilder(candidatePath);
-            // The invalid file-name set includes the directory separator, which is skipped below,
-            // so a path keeps its folder structure while other invalid characters become '_'.
+            // The invalid file-name set includes both directory separators and the drive's colon,
+            // which are skipped below, so a path keeps its drive and folder structure while other
+            // invalid characters become '_'.
             char[] illegalChars = Path.GetInvalidFileNameChars();
             int illegalPosition = candidatePath.IndexOfAny(illegalChars, 0);
             while (illegalPosition >= 0)
             {
-                if (candidatePath[illegalPosition] != Path.DirectorySeparatorChar)
+                char illegalChar = candidatePath[illegalPosition];
+                if ((illegalChar != Path.DirectorySeparatorChar) && (illegalChar != Path.AltDirectorySeparatorChar) &&
+                    ((illegalChar != Path.VolumeSeparatorChar) || (illegalPosition != 1)))
                 {
                     pathBuilder[illegalPosition] = InvalidCharSubstitute;
                 }
@@ -222,7 +230,7 @@ namespace VelviVex
             }
             if ((folderPath == null) || (folderPath.Trim().Length == 0))
             {
-                throw new ArgumentNullException("Please provide a folder path.", "folderPath");
+                throw new ArgumentNullException("folderPath", "Please provide a folder path.");
             }
             if (folderPath.Length > MaxFolderPathLen)
             {
@@ -357,20 +365,20 @@ namespace VelviVex
         /// <returns>Path that includes a Windows-usable file name.</returns>
         public static string RemoveLegacyDosPath(string path)
         {
-            // Any path ending in "con", in any case, has its last character replaced: "CON"
-            // becomes "CO_", and "falcon" becomes "falco_".
-            if ((path.Length >= "con".Length) &&
-                (path.Substring(path.Length - "con".Length, "con".Length).ToLower() == "con"))
+            // A path whose last name is "con", in any case, has its last character replaced: "CON"
+            // becomes "CO_", while "falcon" stays as it is.
+            string name = path.Substring(path.LastIndexOfAny(new char[] { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar }) + 1).ToLower();
+            if (name == "con")
             {
                 StringBuilder safePath = new StringBuilder(path);
                 safePath[path.Length - 1] = InvalidCharSubstitute;
                 path = safePath.ToString();
             }
-            else if (path.Length >= "com1".Length)
+            else if (name.Length == "com1".Length)
             {
-                // This takes the three characters that start four from the end, so "lpt1" or
-                // "comX" has its final character replaced: "com1" becomes "com_".
-                string pathTrunk = path.Substring(path.Length - "com1".Length, "com".Length).ToLower();
+                // A four-character last name starting "lpt" or "com" has its final character
+                // replaced: "com1" becomes "com_".
+                string pathTrunk = name.Substring(0, "com".Length);
                 switch (pathTrunk)
                 {
                     case "com":
@@ -444,7 +452,8 @@ namespace VelviVex
             // name specially.
             preferredPath = FileHelper.RemoveLegacyDosPath(preferredPath);
 
-            preferredPath = Path.GetFullPath(preferredPath);
+            // Trailing separators are dropped, so the last name is the folder's and not empty.
+            preferredPath = Path.GetFullPath(preferredPath).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
             if (preferredPath.Length > MaxFolderPathLen)
             {
                 if (preferredPath.IndexOf(@"\", (MaxFolderPathLen - 1)) >= 0)
@@ -580,7 +589,8 @@ namespace VelviVex
             libCallDepth++;
             lock (createFileLock)
             {
-                if (File.Exists(path))
+                // A folder with the same name also blocks the file name.
+                if (File.Exists(path) || Directory.Exists(path))
                 {
                     return (false);
                 }

@@ -44,7 +44,15 @@ namespace VelviVex
         {
             // With a null section and key, the API returns every section name, each
             // null-terminated, with a second null ending the list, hence two terminators.
-            return (ReadIni(filePath, null, null, "", 2));
+            string[] sectionNames = ReadIni(filePath, null, null, "", 2);
+
+            // A missing file comes back as one empty string, which is turned into an empty array.
+            if ((sectionNames.Length == 1) && (sectionNames[0].Length == 0))
+            {
+                return (new string[0]);
+            }
+
+            return (sectionNames);
         }
 
         /// <summary>

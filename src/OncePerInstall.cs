@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text;
 using System.Text.RegularExpressions;
 using Microsoft.Win32;
@@ -197,9 +198,9 @@ namespace VelviVex
             }
             try
             {
-                // Parsing uses the current culture, which reads the "o" round-trip format written
-                // by SetWhen.
-                when = DateTime.Parse(dateString);
+                // Only the "o" round-trip format written by SetWhen is read here, so an old d/m/yyyy
+                // time is never taken as m/d/yyyy by the current culture.
+                when = DateTime.ParseExact(dateString, "o", CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
                 return (true);
             }
             catch (Exception)
@@ -350,8 +351,8 @@ namespace VelviVex
         #region Variant constant data
 
         private static string[] firstRunWhenValueNames = new string[] { "First run when", "FirstRunWhen" };
-        private static string[] firstRunVersionValueNames = new string[] { "First run version", "FirstRunWhen" };
-        private static string[] installedWhenValueNames = new string[] { "Installed when", "Installed when" };
+        private static string[] firstRunVersionValueNames = new string[] { "First run version", "FirstRunVersion" };
+        private static string[] installedWhenValueNames = new string[] { "Installed when", "InstalledWhen" };
 
         /// <summary>
         /// Per-user registry settings sub-tree where the first run and install when and version

@@ -1795,10 +1795,17 @@ namespace VelviVex
 				// location needs no separate create step.
 				RegistryKey key = rootKey.CreateSubKey(subKeyPath);
 
-				// The kind is forced by the caller, so an int is stored as a DWORD and a bool as a
-				// DWORD of 0 or 1, whatever type the value already had.
-				key.SetValue(valueName, value, kind);
-				return true;
+				try
+				{
+					// The kind is forced by the caller, so an int is stored as a DWORD and a bool as a
+					// DWORD of 0 or 1, whatever type the value already had.
+					key.SetValue(valueName, value, kind);
+					return true;
+				}
+				finally
+				{
+					key.Close();
+				}
 			}
 			catch (SecurityException)
 			{
@@ -1824,15 +1831,22 @@ namespace VelviVex
 				// if it does not exist yet.
 				RegistryKey key = rootKey.CreateSubKey(keyPath);
 
-				// A value that is already absent counts as deleted, so repeated deletes of the
-				// same name all return true.
-				if (key.GetValue(valueName) == null)
+				try
 				{
+					// A value that is already absent counts as deleted, so repeated deletes of the
+					// same name all return true.
+					if (key.GetValue(valueName) == null)
+					{
+						return true;
+					}
+
+					key.DeleteValue(valueName);
 					return true;
 				}
-
-				key.DeleteValue(valueName);
-				return true;
+				finally
+				{
+					key.Close();
+				}
 			}
 			catch (ArgumentException)
 			{
@@ -1908,11 +1922,11 @@ namespace VelviVex
 			try
 			{
 				// Only the values directly under the source key are copied, with their original
-				// kinds. Sub-keys are not copied, and same-named values at the destination are
-				// overwritten.
+				// kinds, and expandable strings unexpanded. Sub-keys are not copied, and same-named
+				// values at the destination are overwritten.
 				foreach (string valueName in sourceKey.GetValueNames())
 				{
-					object value = sourceKey.GetValue(valueName);
+					object value = sourceKey.GetValue(valueName, null, RegistryValueOptions.DoNotExpandEnvironmentNames);
 					RegistryValueKind valueKind = sourceKey.GetValueKind(valueName);
 
 					destinationKey.SetValue(valueName, value, valueKind);

@@ -201,8 +201,15 @@ namespace VelviVex
 		~TempFileHelper()
 		{
 			// Finalizer cleanup is attempted too, so the folder can vanish without an explicit
-			// Dispose.
-			Dispose(false, 0);
+			// Dispose. It is best effort: an error escaping the finalizer thread would end the
+			// whole process.
+			try
+			{
+				Dispose(false, 0);
+			}
+			catch (Exception)
+			{
+			}
 		}
 
 

@@ -30,6 +30,7 @@ namespace VelviVex.Tests
 			Assert.Equal(Path.Combine(root, "data (1)"), second);
 			Assert.True(Directory.Exists(first));
 			Assert.True(Directory.Exists(second));
+			Assert.Equal(Path.Combine(root, "data (2)"), FileHelper.CreateUniqueFolderPath(preferred + "/"));
 			Assert.Throws<ArgumentOutOfRangeException>(() => FileHelper.CreateUniqueFolderPath(" "));
 		}
 

@@ -53,6 +53,7 @@ namespace VelviVex.Tests
 
 			Assert.Equal("none", IniFile.GetValue(missing, "Settings", "Purpose", "none"));
 			Assert.Empty(IniFile.GetKeys(missing, "Settings"));
+			Assert.Empty(IniFile.GetSectionNames(missing));
 		}
 
 		[Fact]
