@@ -33,7 +33,7 @@ namespace VelviVex
 
 
 
-		#region data scrubby
+		#region Name validation
 
 		/// <summary>
 		/// Make a registry value string <pre>candidateName</pre> valid;
@@ -75,9 +75,9 @@ namespace VelviVex
 
 			return valueName.ToString();
 		}
-		#endregion data scrubby
+		#endregion Name validation
 
-		#region public singh
+		#region Public methods
 
 		/// <summary>
 		/// Get a value (using object) from the current user registry
@@ -1545,9 +1545,9 @@ namespace VelviVex
 			}
 		}
 
-		#endregion public singh
+		#endregion Public methods
 
-		#region internal funkiness
+		#region Licence values and shared utility
 
 		// keys
 
@@ -2021,6 +2021,6 @@ namespace VelviVex
 			return CopyKeyOK(rootKey, srcPath, destPath, libCallDepth);
 		}
 
-		#endregion internal funkiness
+		#endregion Licence values and shared utility
 	}
 }
