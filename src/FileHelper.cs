@@ -739,11 +739,11 @@ namespace VelviVex
         /// <summary>
         /// The limits are 247 for folders and 260 for files.
         /// </summary>
-        protected const int MaxFolderPathLen = 259 - 12;
-        protected const int MaxFilePathLen = 259 + 1;
+        protected const int MaxFolderPathLen = 247;
+        protected const int MaxFilePathLen = 260;
 
         /// <summary>
-        /// Maximum paren`thesized number appended to a file to help make it unique in its folder; this 
+        /// Maximum parenthesized number appended to a file to help make it unique in its folder; this 
         /// is the last one tried: one less than this number is the last number tried before this one.
         /// When even this number is tried and the file is thought not to be unique, an exception is thrown.
         /// </summary>
