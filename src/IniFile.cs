@@ -392,24 +392,24 @@ namespace VelviVex
             List<string> resultStrings = new List<string>();
 
             // 1. scan for null terminators
-            int k1 = 0;
+            int stringStart = 0;
             // Each null ends a string; a null right after the previous one, meaning an empty
             // string, ends the whole list.
-            for (int k2 = 0; k2 < charCount; k2++)
+            for (int index = 0; index < charCount; index++)
             {
-                if (buffer[k2] == '\0')
+                if (buffer[index] == '\0')
                 {
                     // For example "a\0b\0\0" gives ["a","b"], and a buffer starting with a null
                     // gives an empty array.
-                    if (k2 == k1)
+                    if (index == stringStart)
                     {
                         return (resultStrings.ToArray());
                     }
 
                     // 2. out new string
-                    string str = new string(buffer, k1, k2 - k1);
+                    string str = new string(buffer, stringStart, index - stringStart);
                     resultStrings.Add(str);
-                    k1 = k2 + 1;
+                    stringStart = index + 1;
                 }
             }
 
